@@ -47,7 +47,7 @@ namespace IPCCheckServer.CheckBizlogic
         }
         public override ChkMsg Repair(object state)
         {
-            bool rtnS = MessageObject.Helpers.SysHelper.InstallProcess("SaveAsPDF.EXE", " /quiet");
+            bool rtnS = SysUtils.InstallProcess("SaveAsPDF.EXE", " /quiet");
             return new ChkMsg { rtnResut = rtnS };
         }
     }
@@ -58,7 +58,7 @@ namespace IPCCheckServer.CheckBizlogic
 
         public override ChkMsg Check(object state)
         {
-            return new ChkMsg { rtnResut = MessageObject.Helpers.SysHelper.IsOfficePatch() };
+            return new ChkMsg { rtnResut = SysUtils.IsOfficePatch() };
         }
         public override ChkMsg Repair(object state)
         {
@@ -241,12 +241,12 @@ namespace IPCCheckServer.CheckBizlogic
             else
             {
                 string strGDN = "";
-                if (AlvoRioCA.CAInit(Int32.Parse(DetectionContext.Instance.CAType)) == 1
-                && AlvoRioCA.EpCertInit(0, "", "") == 1)
+                if (EPointCA.CAInit(Int32.Parse(DetectionContext.Instance.CAType)) == 1
+                && EPointCA.EpCertInit(0, "", "") == 1)
                 {
-                    strGDN = AlvoRioCA.GetCertDN("G=");
+                    strGDN = EPointCA.GetCertDN("G=");
                 }
-                AlvoRioCA.EpCAClose();
+                EPointCA.EpCAClose();
                 if (strGDN == "")
                 {
                     return new ChkMsg { rtnResut = true };
@@ -460,7 +460,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             string capType = MessageObject.DetectionContext.Instance.CAType;
-            var cabase = AlvoRioCA.GetCAInstance(Convert.ToInt32(capType));
+            var cabase = EPointCA.GetCAInstance(Convert.ToInt32(capType));
 
             string rtn = cabase.CheckCert();
 
@@ -495,7 +495,7 @@ namespace IPCCheckServer.CheckBizlogic
             {
                 DateTime localTime = DateTime.Now;
 
-                DateTime serverTime = GetNTPTime("203.0.113.10", 123);
+                DateTime serverTime = GetNTPTime(System.Configuration.ConfigurationManager.AppSettings["NtpServer"], 123);
 
                 int minute = Convert.ToInt32(Math.Abs((localTime - serverTime).TotalMinutes));//时间相差的分钟数
 

@@ -20,7 +20,7 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             string caType = DetectionContext.Instance.CAType;
-            AlvorioCaDotNet.CABase _ca = AlvoRioCA.GetCAInstance(Convert.ToInt32(caType));
+            EpointCaDotNet.CABase _ca = EPointCA.GetCAInstance(Convert.ToInt32(caType));
             int pinLevel = _ca.CheckPinLevel();
             if (pinLevel != HealthCheckPinLevel)
             {
