@@ -54,11 +54,8 @@ namespace IPCCheckServer.CheckBizlogic
         /// <returns></returns>
         public override ChkMsg Repair(object state)
         {
-            string currentProcessName = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
-            // The installer path is built by replacing the executable name in this process's path,
-            // so it only changes when the running file is named DetectionTool2.exe and the
-            // installer sits beside it.
-            string directorName = currentProcessName.Replace("DetectionTool2.exe", "flashplayerax_install_cn.exe");
+            // The installer sits beside the program, which the front-end starts from its own folder.
+            string directorName = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "flashplayerax_install_cn.exe");
 
             // The installer is only started, not awaited, so the result reports success before
             // installation finishes or even if it fails.
