@@ -86,7 +86,8 @@ namespace MessageObject.Bizlogic
         }
 
         /// <summary>
-        /// Removes the certificates left behind in the personal store.
+        /// Removes every certificate from the personal store, so nothing is left behind however
+        /// HasCertRest counts.
         /// </summary>
         public static void ClearCert()
         {

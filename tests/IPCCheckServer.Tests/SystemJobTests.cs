@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using MessageObject;
 using Microsoft.Win32;
 using Xunit;
 
@@ -174,7 +176,7 @@ namespace IPCCheckServer.Tests
             Assert.Equal("0", second.Find("CheckDecryptControl").rtnResut);
         }
 
-        private static System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, MessageObject.IpcMsg>> RunChecks(TimeSpan ntpOffset, bool serveFile)
+        private static List<KeyValuePair<string, IpcMsg>> RunChecks(TimeSpan ntpOffset, bool serveFile)
         {
             using (UdpClient ntp = ServeNtp(ntpOffset))
             {
