@@ -151,13 +151,13 @@ namespace IPCCheckServer
 
                     logger.Debug("SignatureCheck...");
                     // rtnMsg carries the signature count; a count other than "0" triggers the real
-                    // signature check.
-                    if (chkMass.rtnResut && !chkMass.rtnMsg.Equals("0"))
+                    // signature check, and so does a count configured away (null).
+                    if (chkMass != null && chkMass.rtnResut && !chkMass.rtnMsg.Equals("0"))
                     {
                         //检测签名
                         CheckAndPackMsg("SignatureCheck", null, data);
                     }
-                    else if (chkMass.rtnMsg.Contains("error"))
+                    else if (chkMass == null || chkMass.rtnMsg.Contains("error"))
                     {
                         //如果获取签名个数的方法报异常，也要检测一次签名，防止出现在原有未知BUG
                         CheckAndPackMsg("SignatureCheck", null, data);

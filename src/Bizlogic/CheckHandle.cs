@@ -15,7 +15,7 @@ namespace IPCCheckServer.Bizlogic
         ManualResetEvent CheckTimeOut;
         public  CheckHandle()
         {
-            // Starts signalled; DoWithTimeOut resets it before each call.
+            // Starts signalled; DoWithTimeOut replaces it before each call.
             this.CheckTimeOut = new ManualResetEvent(true);
         }
 
@@ -34,17 +34,17 @@ namespace IPCCheckServer.Bizlogic
                 chkm.rtnResut = true;
                 return chkm;
             }
-            CheckTimeOut.Reset();//将ManualResetEvent置为无信号状态
+            // Each call waits on its own event, which it hands to its callback.
+            CheckTimeOut = new ManualResetEvent(false);
             // 异步调用需要长时间运行的方法
-            doHandler.BeginInvoke(obj, DoAsyncCallBack, null);
+            doHandler.BeginInvoke(obj, DoAsyncCallBack, CheckTimeOut);
             // 最长等待时间
             if (!CheckTimeOut.WaitOne(timeSpan, false))
             {
                 //响应超时
                 this.chkMsg = new ChkMsg() { rtnResut = false, rtnMsg = "响应超时" };
             }
-            // On timeout the worker keeps running; its late callback can overwrite chkMsg and set
-            // the event, affecting the next call on this handle.
+            // On timeout the worker keeps running; its late callback leaves later calls alone.
             return chkMsg;
         }
 
@@ -54,6 +54,11 @@ namespace IPCCheckServer.Bizlogic
         /// <param name="result"></param>
         private void DoAsyncCallBack(IAsyncResult result)
         {
+            // A call that already timed out leaves the result and event of a later call alone.
+            if (result.AsyncState != CheckTimeOut)
+            {
+                return;
+            }
             try
             {
                 // EndInvoke rethrows any exception from the handler, which is turned into a failed
@@ -67,7 +72,7 @@ namespace IPCCheckServer.Bizlogic
             finally
             {
                 // Signalled in finally so the waiter wakes even when the handler throws.
-                CheckTimeOut.Set();
+                ((ManualResetEvent)result.AsyncState).Set();
             }
         }
 

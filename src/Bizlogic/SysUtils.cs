@@ -216,7 +216,7 @@ namespace IPCCheckServer.Bizlogic
             {
                 return "";
             }
-            if (strOffice == "Office10" || strOffice == "Office07" || strOffice == "Office13")
+            if (strOffice == "Office10" || strOffice == "Office07" || strOffice == "Office13" || strOffice == "Office16")
             {
                 return "*.doc;*.docx;*.xls;*.xlsx;*.mpp;";
             }
@@ -297,7 +297,7 @@ namespace IPCCheckServer.Bizlogic
                     }
                 }
             }
-            return true;
+            return false;
         }
 
 
@@ -357,19 +357,15 @@ namespace IPCCheckServer.Bizlogic
         {
             RegistryKey regHKLM = Registry.LocalMachine;
             RegistryKey reg = regHKLM.OpenSubKey(@"SOFTWARE\\Classes\\TypeLib\\{2DF8D04C-5BFA-101B-BDE5-00AA0044DE52}\\2.5\\0\\win32");
-            // A missing key or missing file version counts as not patched.
+            // A missing key, default value or file counts as not patched.
             if (reg != null)
             {
-                // GetValue("") returns null if the default value is absent, and ToString then
-                // throws.
-                if (string.IsNullOrEmpty(reg.GetValue("").ToString()))
+                if (string.IsNullOrEmpty(Convert.ToString(reg.GetValue(""))) || !File.Exists(reg.GetValue("").ToString()))
                 {
                     return false;
                 }
                 else
                 {
-                    // An empty version string from GetFileVersion makes the Version constructor
-                    // throw.
                     if (new Version(GetFileVersion(reg.GetValue("").ToString())) < new Version("14.0.6106.5005"))
                     {
                         return false;

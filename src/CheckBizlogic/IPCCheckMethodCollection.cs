@@ -720,7 +720,7 @@ namespace IPCCheckServer.CheckBizlogic
                 double seconds = timeSpan.TotalSeconds;//时间差的秒数
                 FileInfo fileInfo = new FileInfo(tempPath + "temp.bak");
 
-                double chSpeed = fileInfo.Length / 1048576;
+                double chSpeed = fileInfo.Length / 1048576.0;
                 double speed = chSpeed / seconds;
                 speed = Math.Round(speed, 2);
                 if (speed < 5)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -73,7 +74,11 @@ namespace IPCCheckServer.Tests
 
             root.Add(SoftKey.MakeCert(SoftKey.NewDir(), "root", "/CN=Test Root CA", DateTime.Now.AddDays(-1), DateTime.Now.AddDays(30)));
             FrontEnd.SoftKeyDir = SoftKey.Make(DateTime.Now.AddDays(-30));
-            var expired = FrontEnd.Run("DoCheckAction_Normal 1234 0");
+            // With the signature count configured away, the signature check still runs (and
+            // CheckIEVersion is configured away as in the system test).
+            var expired = FrontEnd.Run("DoCheckAction_Normal 1234 0", "NoCheckDes_CN", "CountOfSignature,CheckIEVersion");
+            Assert.Equal("ENDTHREAD", expired.Last().Key);
+            Assert.Equal("1", expired.Find("SignatureCheck").rtnResut);
             Assert.Equal("1", expired.Find("CheckRootControl").rtnResut);
             Assert.Equal("0", expired.Find("CheckCertValidDate").rtnResut);
             Assert.StartsWith("#证书有效期@", expired.Find("CheckCertValidDate").Tip());

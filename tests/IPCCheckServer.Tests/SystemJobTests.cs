@@ -147,6 +147,8 @@ namespace IPCCheckServer.Tests
 
             var first = RunChecks(TimeSpan.FromHours(1), true);
             Assert.Equal("0", first.Find("RegCheck").rtnResut);
+            // Word is not installed, so it cannot save as PDF.
+            Assert.Equal("0", first.Find("WordSaveAsPdfCheck").rtnResut);
             Assert.Equal("yyyy-MM-dd", Get(Registry.CurrentUser, @"Control Panel\International", "sShortDate"));
             Assert.Equal("HH:mm:ss", Get(Registry.CurrentUser, @"Control Panel\International", "sTimeFormat"));
             Assert.Equal(2, Get(Registry.CurrentUser, ZoneMap + @"Domains\localhost", "http"));
