@@ -636,9 +636,9 @@ namespace IPCCheckServer
 
             string message = e.ExceptionObject.ToString();
 
-            // Fires before loggerMain is set if the DoJob constructor throws, so the log call can
-            // itself throw.
-            loggerMain.Error("UnhandledException " + message);
+            // Fires before loggerMain is set if the DoJob constructor throws; the logger is then
+            // fetched here.
+            (loggerMain ?? LogManager.GetLogger("Logger")).Error("UnhandledException " + message);
 
             MessageBox.Show("证书助手运行中...");
         }

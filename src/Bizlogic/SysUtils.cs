@@ -157,26 +157,26 @@ namespace IPCCheckServer.Bizlogic
             }
             
 
-            // The WOW6432Node key opened here is never used; the next two blocks test the same
-            // WinName path again for "15" and "16".
-            RegistryKey reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe");
-            if (WinName != null)
+            // The next two blocks test the WOW6432Node key, or the native one where it is absent,
+            // for "15" and "16".
+            RegistryKey reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
+            if (reg2010x64Path != null)
             {
-                string strWordExePath = WinName.GetValue("Path") == null ? "" : WinName.GetValue("Path").ToString() + "WINWORD.exe";
+                string strWordExePath = reg2010x64Path.GetValue("Path") == null ? "" : reg2010x64Path.GetValue("Path").ToString() + "WINWORD.exe";
                 if (File.Exists(strWordExePath))
                 {
-                    if (WinName.GetValue("Path").ToString().Contains("15"))
+                    if (reg2010x64Path.GetValue("Path").ToString().Contains("15"))
                         return "13";
 
                 }
             }
-            reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe");
-            if (WinName != null)
+            reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
+            if (reg2010x64Path != null)
             {
-                string strWordExePath = WinName.GetValue("Path") == null ? "" : WinName.GetValue("Path").ToString() + "WINWORD.exe";
+                string strWordExePath = reg2010x64Path.GetValue("Path") == null ? "" : reg2010x64Path.GetValue("Path").ToString() + "WINWORD.exe";
                 if (File.Exists(strWordExePath))
                 {
-                    if (WinName.GetValue("Path").ToString().Contains("16"))
+                    if (reg2010x64Path.GetValue("Path").ToString().Contains("16"))
                         return "16";
 
                 }
@@ -535,14 +535,24 @@ namespace IPCCheckServer.Bizlogic
         public static bool ServiceIsExisted(string serviceName)
         {
             ServiceController[] services = ServiceController.GetServices();
-            foreach (ServiceController s in services)
+            try
             {
-                if (s.ServiceName == serviceName)
+                foreach (ServiceController s in services)
                 {
-                    return true;
+                    if (s.ServiceName == serviceName)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+            finally
+            {
+                foreach (ServiceController s in services)
+                {
+                    s.Dispose();
                 }
             }
-            return false;
         }
 
         /// <summary>
@@ -592,8 +602,10 @@ namespace IPCCheckServer.Bizlogic
                 }
                 // Blocks until the started process exits; errors are shown in a message box and
                 // reported as false.
-                Process process = Process.Start(filePath, arguments);
-                process.WaitForExit();
+                using (Process process = Process.Start(filePath, arguments))
+                {
+                    process.WaitForExit();
+                }
                 return true;
             }
             catch (Exception ex)

@@ -27,14 +27,16 @@ namespace IPCCheckServer.CheckBizlogic
 
             try
             {
-                ManagementClass mc = new ManagementClass("Win32_ComputerSystem");
-                ManagementObjectCollection moc = mc.GetInstances();
-
-                // If WMI returns several instances, only the last one's value is kept; with none,
-                // memory stays 0 and the check fails.
-                foreach (ManagementObject mo in moc)
+                using (ManagementClass mc = new ManagementClass("Win32_ComputerSystem"))
+                using (ManagementObjectCollection moc = mc.GetInstances())
                 {
-                    memory = Convert.ToInt64(mo["TotalPhysicalMemory"]);
+                    // If WMI returns several instances, only the last one's value is kept; with
+                    // none, memory stays 0 and the check fails.
+                    foreach (ManagementObject mo in moc)
+                    {
+                        memory = Convert.ToInt64(mo["TotalPhysicalMemory"]);
+                        mo.Dispose();
+                    }
                 }
                 ChkMsg result = new ChkMsg();
                 // The threshold is in bytes, about 7.7 GB, so a machine sold as 8 GB still passes

@@ -21,7 +21,7 @@ namespace IPCCheckServer.CheckBizlogic
             Microsoft.Win32.RegistryKey RegKey =
                   Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Lsa\\FipsAlgorithmPolicy", true);
 
-            if (RegKey.GetValue("Enabled").ToString() == "1")
+            if (RegKey != null && Convert.ToString(RegKey.GetValue("Enabled")) == "1")
             {
                 return new ChkMsg { rtnResut = false };
             }
@@ -31,7 +31,10 @@ namespace IPCCheckServer.CheckBizlogic
         {
             Microsoft.Win32.RegistryKey RegKey =
                     Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Lsa\\FipsAlgorithmPolicy", true);
-            RegKey.SetValue("Enabled", 0);
+            if (RegKey != null)
+            {
+                RegKey.SetValue("Enabled", 0);
+            }
 
             return new ChkMsg { rtnResut = true };
         }
@@ -102,7 +105,10 @@ namespace IPCCheckServer.CheckBizlogic
                             {
                                 Process exep;
                                 DoActionTool(out exep, toolPath);
-                                exep.WaitForExit();
+                                if (exep != null)
+                                {
+                                    exep.WaitForExit();
+                                }
                             }
                         }
                     }
@@ -322,6 +328,7 @@ namespace IPCCheckServer.CheckBizlogic
                 FileStream fsCert = File.OpenRead(path + MessageObject.DetectionContext.Instance.OcxVersionFileName);
                 StreamReader sreader = new StreamReader(fsCert);
                 string ocxFileVersion = sreader.ReadToEnd();
+                sreader.Close();
                 if (ocxFileVersion.IndexOf(MessageObject.DetectionContext.Instance.OcxVersion) < 0)
                 {
                     return new ChkMsg { rtnResut = false };
@@ -380,8 +387,10 @@ namespace IPCCheckServer.CheckBizlogic
                 this.regbinary = Combine(this.regbinary, this.delim_a);
                 this.regbinary = Combine(this.regbinary, BitConverter.GetBytes(count));
                 this.regbinary = Combine(this.regbinary, domainsBytes);
-                Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CLEARABLE_LIST_DATA, true)
-                   .SetValue(USERFILTER, this.regbinary, Microsoft.Win32.RegistryValueKind.Binary);
+                using (Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CLEARABLE_LIST_DATA, true))
+                {
+                    regkey.SetValue(USERFILTER, this.regbinary, Microsoft.Win32.RegistryValueKind.Binary);
+                }
 
                 return new ChkMsg { rtnResut = true };
             }
@@ -400,8 +409,7 @@ namespace IPCCheckServer.CheckBizlogic
         private string[] GetDomains()
         {
             string[] domains = new string[] { };
-            if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CLEARABLE_LIST_DATA) == null)
-                Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CLEARABLE_LIST_DATA);
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(CLEARABLE_LIST_DATA).Close();
 
             using (Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(CLEARABLE_LIST_DATA))
             {
@@ -665,17 +673,20 @@ namespace IPCCheckServer.CheckBizlogic
                 {
                     return new ChkMsg { rtnResut = true, };
                 }
-                string ver = new System.Windows.Forms.WebBrowser().Version.ToString();
-                int IEVersionNum = new System.Windows.Forms.WebBrowser().Version.Major;
-                if (IEVersionNum < 11)
+                using (System.Windows.Forms.WebBrowser browser = new System.Windows.Forms.WebBrowser())
                 {
-                    return new ChkMsg
+                    string ver = browser.Version.ToString();
+                    int IEVersionNum = browser.Version.Major;
+                    if (IEVersionNum < 11)
                     {
-                        rtnResut = false,
-                        rtnExtends = new Dictionary<string, string> { { "CheckMsgTip", "版本号：IE" + IEVersionNum + "，请升级IE！" } }
-                    };
+                        return new ChkMsg
+                        {
+                            rtnResut = false,
+                            rtnExtends = new Dictionary<string, string> { { "CheckMsgTip", "版本号：IE" + IEVersionNum + "，请升级IE！" } }
+                        };
+                    }
+                    return new ChkMsg { rtnResut = true };
                 }
-                return new ChkMsg { rtnResut = true };
             }
             catch (Exception ex)
             {

@@ -12,19 +12,22 @@ namespace IPCCheckServer.Helpers
         {
             //检测用户是否插了对的key
             AxIWEBOALib.AxDocEdit axDocEdit = new AxIWEBOALib.AxDocEdit();
-            Form form = new Form();
-            ((System.ComponentModel.ISupportInitialize)(axDocEdit)).BeginInit();
-            form.Controls.Add(axDocEdit);
-            ((System.ComponentModel.ISupportInitialize)(axDocEdit)).EndInit();
-            string keyID = MessageObject.DetectionContext.Instance.KeyType;
-            string cspName = MessageObject.DetectionContext.Instance.CSPName;
-            // KeyType must parse as an integer or Convert.ToInt32 throws.
-            int result = axDocEdit.CheckUserPin(Convert.ToInt32(keyID), pin, cspName);
-            if (result == 1)
+            // Disposing the form disposes the hosted control with it.
+            using (Form form = new Form())
             {
-                return true;
+                ((System.ComponentModel.ISupportInitialize)(axDocEdit)).BeginInit();
+                form.Controls.Add(axDocEdit);
+                ((System.ComponentModel.ISupportInitialize)(axDocEdit)).EndInit();
+                string keyID = MessageObject.DetectionContext.Instance.KeyType;
+                string cspName = MessageObject.DetectionContext.Instance.CSPName;
+                // KeyType must parse as an integer or Convert.ToInt32 throws.
+                int result = axDocEdit.CheckUserPin(Convert.ToInt32(keyID), pin, cspName);
+                if (result == 1)
+                {
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
     }
 }
