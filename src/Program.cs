@@ -404,7 +404,7 @@ namespace IPCCheckServer
 
         string GetProjcetNum()
         {
-            return ("1");
+            return "1";
         }
 
         string GetDeviceNum()

@@ -127,11 +127,9 @@ namespace IPCCheckServer.Bizlogic
                     checkJobCache.Add(nameSpace, check);
                 }
 
-                DateTime dtCheckStart = DateTime.Now;
                 // Unlike AutoCheck, on failure this returns the empty ChkMsg built above, not one
                 // with rtnResut set to false.
                 checkResult = (check as CheckBase).Repair(param);
-                TimeSpan checkSpan = DateTime.Now - dtCheckStart;
             }
             catch (Exception ex)
             {

@@ -643,7 +643,7 @@ namespace IPCCheckServer.Bizlogic
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return false; ;
+                return false;
             }
         }
 
@@ -667,7 +667,7 @@ namespace IPCCheckServer.Bizlogic
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                return false; ;
+                return false;
             }
         }
     }

@@ -45,13 +45,11 @@ namespace IPCCheckServer.CheckBizlogic
     {
         public override ChkMsg Check(object state)
         {
-            bool rtnS = SysUtils.IsWordSaveAsPdf();
-            return new ChkMsg { rtnResut = rtnS };
+            return new ChkMsg { rtnResut = SysUtils.IsWordSaveAsPdf() };
         }
         public override ChkMsg Repair(object state)
         {
-            bool rtnS = SysUtils.InstallProcess("SaveAsPDF.EXE", " /quiet");
-            return new ChkMsg { rtnResut = rtnS };
+            return new ChkMsg { rtnResut = SysUtils.InstallProcess("SaveAsPDF.EXE", " /quiet") };
         }
     }
 
@@ -92,11 +90,7 @@ namespace IPCCheckServer.CheckBizlogic
 
                     try
                     {
-                        var temp = dir.GetFiles();
-
                         DirectoryInfo[] tempDir = dir.GetDirectories();
-
-                        var tempFileEntries = dir.GetFileSystemInfos();
 
                         foreach (var item in tempDir)
                         {
@@ -197,7 +191,7 @@ namespace IPCCheckServer.CheckBizlogic
                     return Repair(new object[0]);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = false };
             }
@@ -480,7 +474,7 @@ namespace IPCCheckServer.CheckBizlogic
                     rtnExtends = new Dictionary<string, string> {
                         {"CheckMsgTip", "#非本系统锁，请更换锁"},
                     }
-                }; ;
+                };
             }
             else if (rtn.Equals("1"))
             {
@@ -525,7 +519,7 @@ namespace IPCCheckServer.CheckBizlogic
                     };
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -548,7 +542,7 @@ namespace IPCCheckServer.CheckBizlogic
 
                 message = ntpSocket.Receive(ref ep);
 
-                if (message.Length < 48 || (byte)(message[0] & 0x7) != 4)  // Expect Mode 4 (Server)
+                if (message.Length < 48 || (message[0] & 0x7) != 4)  // Expect Mode 4 (Server)
                 {
                     throw new Exception("接收信息无效：" + address);
                 }
@@ -566,8 +560,8 @@ namespace IPCCheckServer.CheckBizlogic
                 }
                 ulong milliseconds = intPart * 1000 + (fractPart * 1000) / 0x100000000L;
 
-                TimeSpan timeSpan = TimeSpan.FromMilliseconds((double)milliseconds);
-                TimeSpan timeOffset = TimeSpan.FromTicks(TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Ticks);
+                TimeSpan timeSpan = TimeSpan.FromMilliseconds(milliseconds);
+                TimeSpan timeOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
                 DateTime dateTime = new DateTime(1900, 1, 1) + timeSpan + timeOffset;
 
                 return dateTime;
@@ -617,10 +611,9 @@ namespace IPCCheckServer.CheckBizlogic
                         rtnExtends = new Dictionary<string, string> { { "CheckMsgTip", "未检测到摄像头" } }
                     };
                 }
-                DirectShowLib.DsDevice videoDevice = capDevices[0];
                 return new ChkMsg { rtnResut = true, };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -651,10 +644,9 @@ namespace IPCCheckServer.CheckBizlogic
                         rtnExtends = new Dictionary<string, string> { { "CheckMsgTip", "未检测到麦克风" } }
                     };
                 }
-                DirectShowLib.DsDevice audioDevice = capDevicesaudio[0];
                 return new ChkMsg { rtnResut = true, };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -675,7 +667,6 @@ namespace IPCCheckServer.CheckBizlogic
                 }
                 using (System.Windows.Forms.WebBrowser browser = new System.Windows.Forms.WebBrowser())
                 {
-                    string ver = browser.Version.ToString();
                     int IEVersionNum = browser.Version.Major;
                     if (IEVersionNum < 11)
                     {
@@ -688,7 +679,7 @@ namespace IPCCheckServer.CheckBizlogic
                     return new ChkMsg { rtnResut = true };
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -744,7 +735,7 @@ namespace IPCCheckServer.CheckBizlogic
                 }
                 return new ChkMsg { rtnResut = true };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -791,7 +782,7 @@ namespace IPCCheckServer.CheckBizlogic
                     rtnExtends = new Dictionary<string, string> { { "CheckMsgTip", "当前显卡设备或者显卡驱动不满足最低要求，可能无法正常浏览网站！" } }
                 };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg { rtnResut = true };
             }
@@ -823,7 +814,7 @@ namespace IPCCheckServer.CheckBizlogic
                 }
                 return new ChkMsg { rtnResut = true };
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return new ChkMsg
                 {

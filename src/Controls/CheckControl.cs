@@ -23,8 +23,7 @@ namespace IPCCheckServer.Controls
             {
                 if (m_Instance == null)
                 {
-                    Assembly thisExe;
-                    thisExe = System.Reflection.Assembly.GetExecutingAssembly();
+                    Assembly thisExe = Assembly.GetExecutingAssembly();
                     string m_SignatureName = DetectionContext.Instance.SignatureName;
                     // SignatureName picks a subclass by short type name in this namespace; an
                     // unknown name falls back to the base class.
@@ -49,11 +48,11 @@ namespace IPCCheckServer.Controls
         {
             // CLSIDFromProgID leaves the GUID all zero when the ProgID is not registered, so a
             // zero GUID means the control is absent.
-            Guid aguid = new Guid();
+            Guid aguid;
 
             RegHelper.CLSIDFromProgID(ProgID, out aguid);
 
-            if (aguid.ToString() != "00000000-0000-0000-0000-000000000000")
+            if (aguid != Guid.Empty)
             {
                 return true;
             }
@@ -64,11 +63,11 @@ namespace IPCCheckServer.Controls
         }
         private string GetVersion(string ProgID)
         {
-            Guid aguid = new Guid();
+            Guid aguid;
 
             RegHelper.CLSIDFromProgID(ProgID, out aguid);
 
-            if (aguid.ToString() != "00000000-0000-0000-0000-000000000000")
+            if (aguid != Guid.Empty)
             {
                 // The version is looked up by CLSID string, so it is only read when the ProgID
                 // resolved.
