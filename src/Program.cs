@@ -147,17 +147,17 @@ namespace IPCCheckServer
                 if (!DetectionContext.Instance.HasSign.Equals("0"))
                 {
                     logger.Debug("CountOfSignature...");
-                    ChkMsg chkMass = CheckAndPackMsg("CountOfSignature", null, data);
+                    ChkMsg countMsg = CheckAndPackMsg("CountOfSignature", null, data);
 
                     logger.Debug("SignatureCheck...");
                     // rtnMsg carries the signature count; a count other than "0" triggers the real
                     // signature check, and so does a count configured away (null).
-                    if (chkMass != null && chkMass.rtnResut && !chkMass.rtnMsg.Equals("0"))
+                    if (countMsg != null && countMsg.rtnResut && !countMsg.rtnMsg.Equals("0"))
                     {
                         //检测签名
                         CheckAndPackMsg("SignatureCheck", null, data);
                     }
-                    else if (chkMass == null || chkMass.rtnMsg.Contains("error"))
+                    else if (countMsg == null || countMsg.rtnMsg.Contains("error"))
                     {
                         //如果获取签名个数的方法报异常，也要检测一次签名，防止出现在原有未知BUG
                         CheckAndPackMsg("SignatureCheck", null, data);
@@ -364,11 +364,11 @@ namespace IPCCheckServer
 
                 }
 
-                string deviceNum = GetProjcetNum();
-                // GetProjcetNum always returns "1" here, so the region warning is never sent.
-                if (!deviceNum.Equals("1"))
+                string projectNum = GetProjectNum();
+                // GetProjectNum always returns "1" here, so the region warning is never sent.
+                if (!projectNum.Equals("1"))
                 {
-                    if (deviceNum.Equals("0"))//没锁 提示
+                    if (projectNum.Equals("0"))//没锁 提示
                     {
                         obj.SendQueueMsg(new KeyValuePair<string, IpcMsg>("CheckExistCA", new IpcMsg
                         {
@@ -402,7 +402,7 @@ namespace IPCCheckServer
 
         }
 
-        string GetProjcetNum()
+        string GetProjectNum()
         {
             return "1";
         }

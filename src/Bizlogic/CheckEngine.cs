@@ -78,22 +78,22 @@ namespace IPCCheckServer.Bizlogic
             ChkMsg checkResult = new ChkMsg();
             // Type.GetType with a bare name only searches the calling assembly and mscorlib, so
             // check classes must live beside this engine.
-            string nameSpace = "IPCCheckServer.CheckBizlogic." + className;          
+            string typeName = "IPCCheckServer.CheckBizlogic." + className;          
             try
             {
                 ICheck check = null;
-                if (checkJobCache.ContainsKey(nameSpace))
+                if (checkJobCache.ContainsKey(typeName))
                 {
-                    check = checkJobCache[nameSpace];
+                    check = checkJobCache[typeName];
                 }
                 else
                 {
                     // A name that does not resolve gives a null type, which throws here and lands
                     // in the catch below; nothing is cached for it.
-                    check = System.Activator.CreateInstance(Type.GetType(nameSpace)) as CheckBase;
+                    check = System.Activator.CreateInstance(Type.GetType(typeName)) as CheckBase;
                     // Dictionary is not thread-safe; concurrent first calls for the same class can
                     // throw on a duplicate key.
-                    checkJobCache.Add(nameSpace, check);
+                    checkJobCache.Add(typeName, check);
                 }
                 
                 checkResult = check.Check(state);
@@ -113,18 +113,18 @@ namespace IPCCheckServer.Bizlogic
         public ChkMsg AutoRepair(ILog logger, string className, object param = null)
         {
             ChkMsg checkResult = new ChkMsg();            
-            string nameSpace = "IPCCheckServer.CheckBizlogic." + className;
+            string typeName = "IPCCheckServer.CheckBizlogic." + className;
             try
             {
                 ICheck check = null;
-                if (checkJobCache.ContainsKey(nameSpace))
+                if (checkJobCache.ContainsKey(typeName))
                 {
-                    check = checkJobCache[nameSpace];
+                    check = checkJobCache[typeName];
                 }
                 else
                 {
-                    check = System.Activator.CreateInstance(Type.GetType(nameSpace)) as CheckBase;
-                    checkJobCache.Add(nameSpace, check);
+                    check = System.Activator.CreateInstance(Type.GetType(typeName)) as CheckBase;
+                    checkJobCache.Add(typeName, check);
                 }
 
                 // Unlike AutoCheck, on failure this returns the empty ChkMsg built above, not one

@@ -159,24 +159,24 @@ namespace IPCCheckServer.Bizlogic
 
             // The next two blocks test the WOW6432Node key, or the native one where it is absent,
             // for "15" and "16".
-            RegistryKey reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
-            if (reg2010x64Path != null)
+            RegistryKey regWow64WinName = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
+            if (regWow64WinName != null)
             {
-                string strWordExePath = reg2010x64Path.GetValue("Path") == null ? "" : reg2010x64Path.GetValue("Path").ToString() + "WINWORD.exe";
+                string strWordExePath = regWow64WinName.GetValue("Path") == null ? "" : regWow64WinName.GetValue("Path").ToString() + "WINWORD.exe";
                 if (File.Exists(strWordExePath))
                 {
-                    if (reg2010x64Path.GetValue("Path").ToString().Contains("15"))
+                    if (regWow64WinName.GetValue("Path").ToString().Contains("15"))
                         return "13";
 
                 }
             }
-            reg2010x64Path = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
-            if (reg2010x64Path != null)
+            regWow64WinName = regHKLM.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe") ?? WinName;
+            if (regWow64WinName != null)
             {
-                string strWordExePath = reg2010x64Path.GetValue("Path") == null ? "" : reg2010x64Path.GetValue("Path").ToString() + "WINWORD.exe";
+                string strWordExePath = regWow64WinName.GetValue("Path") == null ? "" : regWow64WinName.GetValue("Path").ToString() + "WINWORD.exe";
                 if (File.Exists(strWordExePath))
                 {
-                    if (reg2010x64Path.GetValue("Path").ToString().Contains("16"))
+                    if (regWow64WinName.GetValue("Path").ToString().Contains("16"))
                         return "16";
 
                 }

@@ -55,11 +55,11 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Repair(object state)
         {
             // The installer sits beside the program, which the front-end starts from its own folder.
-            string directorName = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "flashplayerax_install_cn.exe");
+            string installerPath = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "flashplayerax_install_cn.exe");
 
             // The installer is only started, not awaited, so the result reports success before
             // installation finishes or even if it fails.
-            Process.Start(directorName);
+            Process.Start(installerPath);
             ChkMsg result = new ChkMsg();
             result.rtnResut = true;
             return result;

@@ -142,7 +142,7 @@ namespace IPCCheckServer.CheckBizlogic
     [CheckMethodAttribute(GName = CheckGroup.h系统检测, Des_CN = "系统字体环境检测", Xh = 21)]
     public class CommonFontCheck : CheckBase
     {
-        #region DllImporta
+        #region DllImport
         [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "WriteProfileString", SetLastError = true)]
         private static extern int WriteProfileString(string lpszSection, string lpszKeyName, string lpszString);
 
@@ -215,8 +215,8 @@ namespace IPCCheckServer.CheckBizlogic
             string FontPath = FontDir + "\\" + FontFileName;
             if (File.Exists(FontPath) == false)
             {
-                string FontFolder = Application.StartupPath + "\\" + FontFileName;
-                File.Copy(FontFolder, FontPath);
+                string FontSource = Application.StartupPath + "\\" + FontFileName;
+                File.Copy(FontSource, FontPath);
                 AddFontResource(FontPath);
                 WriteProfileString("fonts", FontName + "(TrueType)", FontFileName);
             }
@@ -319,8 +319,8 @@ namespace IPCCheckServer.CheckBizlogic
             }
             else
             {
-                FileStream fsCert = File.OpenRead(path + MessageObject.DetectionContext.Instance.OcxVersionFileName);
-                StreamReader sreader = new StreamReader(fsCert);
+                FileStream fsVersion = File.OpenRead(path + MessageObject.DetectionContext.Instance.OcxVersionFileName);
+                StreamReader sreader = new StreamReader(fsVersion);
                 string ocxFileVersion = sreader.ReadToEnd();
                 sreader.Close();
                 if (ocxFileVersion.IndexOf(MessageObject.DetectionContext.Instance.OcxVersion) < 0)
@@ -461,8 +461,8 @@ namespace IPCCheckServer.CheckBizlogic
     {
         public override ChkMsg Check(object param)
         {
-            string capType = MessageObject.DetectionContext.Instance.CAType;
-            var cabase = EPointCA.GetCAInstance(Convert.ToInt32(capType));
+            string caType = MessageObject.DetectionContext.Instance.CAType;
+            var cabase = EPointCA.GetCAInstance(Convert.ToInt32(caType));
 
             string rtn = cabase.CheckCert();
 
@@ -722,8 +722,8 @@ namespace IPCCheckServer.CheckBizlogic
                 double seconds = timeSpan.TotalSeconds;//时间差的秒数
                 FileInfo fileInfo = new FileInfo(tempPath + "temp.bak");
 
-                double chSpeed = fileInfo.Length / 1048576.0;
-                double speed = chSpeed / seconds;
+                double megabytes = fileInfo.Length / 1048576.0;
+                double speed = megabytes / seconds;
                 speed = Math.Round(speed, 2);
                 if (speed < 5)
                 {
@@ -760,17 +760,17 @@ namespace IPCCheckServer.CheckBizlogic
                 {
                     return new ChkMsg { rtnResut = true, };
                 }
-                List<string> lstCardSignalVersion = new List<string>();
+                List<string> adapterRams = new List<string>();
                 var vap = new System.Management.ManagementObjectSearcher("select * from Win32_VideoController");
                 foreach (System.Management.ManagementObject mo in vap.Get())
                 {
-                    lstCardSignalVersion.Add(mo["AdapterRAM"].ToString());
+                    adapterRams.Add(mo["AdapterRAM"].ToString());
                 }
-                foreach (string item in lstCardSignalVersion)
+                foreach (string item in adapterRams)
                 {
                     //字节转换成GB
-                    int cardVer = int.Parse(item) / 1024 / 1024 / 1024;
-                    if (cardVer > 0)
+                    int ramGB = int.Parse(item) / 1024 / 1024 / 1024;
+                    if (ramGB > 0)
                     {
                         return new ChkMsg { rtnResut = true };
                     }

@@ -20,8 +20,8 @@ namespace IPCCheckServer.CheckBizlogic
         public override ChkMsg Check(object param)
         {
             string caType = DetectionContext.Instance.CAType;
-            EpointCaDotNet.CABase _ca = EPointCA.GetCAInstance(Convert.ToInt32(caType));
-            int pinLevel = _ca.CheckPinLevel();
+            EpointCaDotNet.CABase ca = EPointCA.GetCAInstance(Convert.ToInt32(caType));
+            int pinLevel = ca.CheckPinLevel();
             if (pinLevel != HealthCheckPinLevel)
             {
                 return new ChkMsg() { rtnResut = true };

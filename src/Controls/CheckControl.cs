@@ -24,10 +24,10 @@ namespace IPCCheckServer.Controls
                 if (m_Instance == null)
                 {
                     Assembly thisExe = Assembly.GetExecutingAssembly();
-                    string m_SignatureName = DetectionContext.Instance.SignatureName;
+                    string signatureName = DetectionContext.Instance.SignatureName;
                     // SignatureName picks a subclass by short type name in this namespace; an
                     // unknown name falls back to the base class.
-                    string typeName = "IPCCheckServer.Controls." + m_SignatureName;
+                    string typeName = "IPCCheckServer.Controls." + signatureName;
                     Type t = thisExe.GetType(typeName);
                     if (t != null)
                     {

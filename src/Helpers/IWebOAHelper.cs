@@ -18,10 +18,10 @@ namespace IPCCheckServer.Helpers
                 ((System.ComponentModel.ISupportInitialize)(axDocEdit)).BeginInit();
                 form.Controls.Add(axDocEdit);
                 ((System.ComponentModel.ISupportInitialize)(axDocEdit)).EndInit();
-                string keyID = MessageObject.DetectionContext.Instance.KeyType;
+                string keyType = MessageObject.DetectionContext.Instance.KeyType;
                 string cspName = MessageObject.DetectionContext.Instance.CSPName;
                 // KeyType must parse as an integer or Convert.ToInt32 throws.
-                int result = axDocEdit.CheckUserPin(Convert.ToInt32(keyID), pin, cspName);
+                int result = axDocEdit.CheckUserPin(Convert.ToInt32(keyType), pin, cspName);
                 if (result == 1)
                 {
                     return true;

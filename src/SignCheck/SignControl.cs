@@ -24,10 +24,10 @@ namespace IPCCheckServer.SignCheck
 					// The library is loaded from the application directory by file path.
 					var assemblyPath = Application.StartupPath + "\\EpointCaDotNet.dll";
 					var assembly = Assembly.LoadFrom(assemblyPath);
-					string m_SignatureName = DetectionContext.Instance.SignatureCheckType;
+					string signatureCheckType = DetectionContext.Instance.SignatureCheckType;
 					// "+" addresses a nested type of EpDocShowCtl; SignatureCheckType selects the
 					// PDF variant.
-					string typeName = "Epoint.ZTB.WebControls.EpDocShowCtl+PDF" + m_SignatureName;
+					string typeName = "Epoint.ZTB.WebControls.EpDocShowCtl+PDF" + signatureCheckType;
 					Type t = assembly.GetType(typeName);
 					if (t != null)
 					{
