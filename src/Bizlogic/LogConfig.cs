@@ -27,7 +27,7 @@ namespace IPCCheckServer.Bizlogic
             roller.AppendToFile = true;
             // With StaticLogFileName false the file name is the folder plus the date pattern, e.g.
             // LogFiles/IPCLog/20240105.log.
-            roller.File = string.Format("LogFiles/IPCLog/");
+            roller.File = "LogFiles/IPCLog/";
             roller.ImmediateFlush = true;
             // Keeps up to 90 rolled files.
             roller.MaxSizeRollBackups = 90;

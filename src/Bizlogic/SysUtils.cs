@@ -419,7 +419,7 @@ namespace IPCCheckServer.Bizlogic
 
                 foreach (ManagementObject mo in moc)
                 {
-                    if ((bool)mo["IPEnabled"] == true)
+                    if ((bool)mo["IPEnabled"])
                         result = result + mo["MacAddress"].ToString() + "   ";
                 }
             }
